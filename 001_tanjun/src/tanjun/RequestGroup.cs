@@ -32,8 +32,8 @@ namespace testwebsv
             path = docroot + allurl[0];
             if (Directory.Exists(path) && path.Substring(path.Length - 1, 1) != "/") path = path + "/";
             path = path.Replace("//", "/");
-            path = path.Replace("/", "\\");
-            if (path.Substring(path.Length - 1, 1) == "\\")
+            path = path.Replace('/', Path.DirectorySeparatorChar);
+            if (path.Substring(path.Length - 1, 1) == Path.DirectorySeparatorChar.ToString())
             {
                 if (File.Exists(path + "index.html"))
                 {
@@ -601,9 +601,9 @@ namespace testwebsv
                     {
                         if (req.HttpMethod.ToLower() != "head")
                         {
-                            if (File.Exists(docroot + "\\error.html"))
+                            if (File.Exists(Path.Combine(docroot, "error.html")))
                             {
-                                outbytes = File.ReadAllBytes(docroot + "\\error.html");
+                                outbytes = File.ReadAllBytes(Path.Combine(docroot, "error.html"));
                                 string mime = Mime.GetMimeType(".html");
                                 res.AddHeader("Content-Type", mime);
                             }

@@ -1,0 +1,10 @@
+namespace testwebsv
+{
+    public class Mime
+    {
+        public static string GetMimeType(string ext)
+        {
+            return System.Web.MimeMapping.GetMimeMapping("file" + ext);
+        }
+    }
+}
