@@ -18,7 +18,7 @@ sealed class Server : IDisposable
     {
         if (withPrograms)
             foreach (var file in Directory.GetFiles(Path.Combine(Bin, "www")))
-                File.Copy(file, Path.Combine(Root, Path.GetFileName(file)));
+                File.Copy(file, InRoot(Path.GetFileName(file)));
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         Port = ((IPEndPoint)probe.LocalEndpoint).Port;
