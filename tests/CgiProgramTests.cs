@@ -13,7 +13,7 @@ public class CgiProgramTests
         Assert.Equal(2, rows.Length);
         Assert.Matches(@"^\d{4}/\d\d/\d\d \d\d:\d\d:\d\d\t5\tR$", rows[0]);
         Assert.EndsWith("\t6\tR", rows[1]);
-        Assert.Contains(rows[0] + "\\n", registered);
+        Assert.Contains(rows[0].Replace("\t", "\\t") + "\\n", registered);
 
         var query = await server.Client.PostAsync("/webtbl.exe",
             new FormUrlEncodedContent(new Dictionary<string, string> { ["no"] = "5", ["mode"] = "Q", ["prestatusstr"] = "before" }));
@@ -24,6 +24,10 @@ public class CgiProgramTests
         var cleared = await server.Client.GetStringAsync("/webtbl.exe?no=5&mode=C");
         Assert.Equal([rows[1]], File.ReadAllLines(server.InRoot("tbl.txt")));
         Assert.DoesNotContain("\t5\t", cleared);
+
+        var quoted = await server.Client.GetStringAsync("/webtbl.exe?mode=R&no=" + Uri.EscapeDataString("7 & \"8\""));
+        Assert.Contains("no: 7 &amp; &quot;8&quot;", quoted);
+        Assert.Contains("""\t7 & \"8\"\tR\n""", quoted);
     }
 
     [Fact]

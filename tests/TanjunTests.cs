@@ -11,6 +11,7 @@ public class TanjunTests
         using var server = new Server();
         server.Write("index.html", "<p>top</p>");
         server.Write("a.txt", "plain");
+        server.Write("メモ 1.txt", "memo");
         Directory.CreateDirectory(server.InRoot("sub"));
         server.Write("sub/index.htm", "sub index");
 
@@ -23,6 +24,7 @@ public class TanjunTests
         var text = await server.Client.GetAsync("/a.txt");
         Assert.Equal("text/plain", text.Content.Headers.ContentType!.MediaType);
         Assert.Equal("plain", await text.Content.ReadAsStringAsync());
+        Assert.Equal("memo", await server.Client.GetStringAsync("/メモ 1.txt"));
 
         var head = await server.Client.SendAsync(new HttpRequestMessage(HttpMethod.Head, "/a.txt"));
         Assert.Equal(HttpStatusCode.OK, head.StatusCode);
@@ -51,6 +53,7 @@ public class TanjunTests
         var replaced = await server.Client.PutAsync("/new.txt", new StringContent("two"));
         Assert.Equal(HttpStatusCode.OK, replaced.StatusCode);
         Assert.Equal("two", File.ReadAllText(server.InRoot("new.txt")));
+        Assert.Equal(HttpStatusCode.InternalServerError, (await server.Client.PutAsync("/nodir/new.txt", new StringContent("x"))).StatusCode);
 
         Assert.Equal(HttpStatusCode.OK, (await server.Client.DeleteAsync("/new.txt")).StatusCode);
         Assert.False(File.Exists(server.InRoot("new.txt")));

@@ -29,7 +29,7 @@ namespace testwebsv
         {
             int i;
             string[] allurl = req.RawUrl.Split(new char[] { '?' }); ;
-            path = docroot + allurl[0];
+            path = docroot + req.Url.GetComponents(UriComponents.Path | UriComponents.KeepDelimiter, UriFormat.SafeUnescaped);
             if (Directory.Exists(path) && path.Substring(path.Length - 1, 1) != "/") path = path + "/";
             path = path.Replace("//", "/");
             path = path.Replace('/', Path.DirectorySeparatorChar);
@@ -540,7 +540,7 @@ namespace testwebsv
                     }
                     catch (Exception)
                     {
-                        res.StatusCode = 204;
+                        res.StatusCode = 500;
                     }
                     res.Close();
                     return;
@@ -562,7 +562,7 @@ namespace testwebsv
                     }
                     catch (Exception)
                     {
-                        res.StatusCode = 204;
+                        res.StatusCode = 500;
                     }
                     res.Close();
                     return;

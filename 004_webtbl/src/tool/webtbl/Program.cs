@@ -101,12 +101,12 @@ namespace webtbl
                 outFile.Close();
             }
 
-            string newTblDisp = newTbl.Replace("\n","\\n");
+            string newTblDisp = HttpUtility.JavaScriptStringEncode(newTbl);
             StreamReader inFile = new StreamReader("webtbl.html",Encoding.GetEncoding("Shift_JIS"));
             string dispStr = inFile.ReadToEnd();
             inFile.Close();
 
-            dispStr = replacestr(dispStr,no,mode,prestatusstr,newTblDisp);
+            dispStr = replacestr(dispStr,HttpUtility.HtmlEncode(no),HttpUtility.HtmlEncode(mode),HttpUtility.HtmlEncode(prestatusstr),newTblDisp);
             Console.WriteLine(dispStr);
         }
     }
