@@ -28,7 +28,7 @@ namespace testwebsv
         public void ReadRequest()
         {
             int i;
-            string[] allurl = req.RawUrl.Split(new char[] { '?' }); ;
+            string[] allurl = req.RawUrl.Split(new char[] { '?' });
             path = docroot + req.Url.GetComponents(UriComponents.Path | UriComponents.KeepDelimiter, UriFormat.SafeUnescaped);
             if (Directory.Exists(path) && path.Substring(path.Length - 1, 1) != "/") path = path + "/";
             path = path.Replace("//", "/");
@@ -80,7 +80,7 @@ namespace testwebsv
                 while (true)
                 {
                     byte[] buff = new byte[1024];
-                    int c = req.InputStream.Read(buff, 0, 1024);
+                    int c = req.InputStream.Read(buff, 0, buff.Length);
                     if (c <= 0) break;
                     size = size + c;
 
@@ -131,16 +131,15 @@ namespace testwebsv
             {
                 if (sarr.Length >= 2)
                 {
-                    string[] spstr = scriptexe.Split(new char[] { ' ' });
-                    for (int i = 1; i < spstr.Length; i++)
+                    for (int i = 1; i < sarr.Length; i++)
                     {
                         if (i == 1)
                         {
-                            scriptexe = spstr[i];
+                            scriptexe = sarr[i];
                         }
                         else
                         {
-                            scriptexe = scriptexe + " " + spstr[i];
+                            scriptexe = scriptexe + " " + sarr[i];
                         }
                     }
                     if (sarr[1].ToLower() == "perl") { return ".pl"; }
@@ -260,7 +259,7 @@ namespace testwebsv
             }
             proc.StandardOutput.BaseStream.Close();
             proc.WaitForExit();
-            byte[] res = new byte[size];
+            byte[] outbuf = new byte[size];
             int n = 0;
             int i, j;
             int crlfpos = 0;
@@ -269,29 +268,29 @@ namespace testwebsv
                 byte[] bufftmp = (byte[])bufflist[i];
                 for (j = 0; n < size && j < bufftmp.Length; n++, j++)
                 {
-                    res[n] = bufftmp[j];
+                    outbuf[n] = bufftmp[j];
                     if (crlfpos == 0)
                     {
-                        if ((n >= 1 && res[n - 1] == 0x0a && res[n] == 0x0a) || (n >= 3 && (res[n - 3] == 0x0d && res[n - 2] == 0x0a && res[n - 1] == 0x0d && res[n] == 0x0a)))
+                        if ((n >= 1 && outbuf[n - 1] == 0x0a && outbuf[n] == 0x0a) || (n >= 3 && (outbuf[n - 3] == 0x0d && outbuf[n - 2] == 0x0a && outbuf[n - 1] == 0x0d && outbuf[n] == 0x0a)))
                         {
                             crlfpos = n + 1;
                         }
                     }
                 }
             }
-            if (size > 0 && res[0] == 0x3c)
+            if (size > 0 && outbuf[0] == 0x3c)
             {
                 crlfpos = 0;
             }
             if (crlfpos != 0)
             {
                 byte[] head = new byte[crlfpos];
-                for (i = 0; i < head.Length; i++) { head[i] = res[i]; }
+                for (i = 0; i < head.Length; i++) { head[i] = outbuf[i]; }
                 string strhead = Encoding.UTF8.GetString(head, 0, head.Length);
                 SetResponseHeader(strhead);
             }
             byte[] bodybuf = new byte[size - crlfpos];
-            for (i = 0; i < bodybuf.Length; i++) { bodybuf[i] = res[crlfpos + i]; }
+            for (i = 0; i < bodybuf.Length; i++) { bodybuf[i] = outbuf[crlfpos + i]; }
             return bodybuf;
         }
         public void SetResponseHeader(string str)
@@ -494,8 +493,7 @@ namespace testwebsv
                 SetEnv("SERVER_NAME", "");
             }
             SetEnv("SERVER_PROTOCOL", "HTTP/1.0");
-            string	OS = "Tanjun/1.0 (" + GetOSString() + ")";
-            SetEnv("SERVER_SOFTWARE", OS);
+            SetEnv("SERVER_SOFTWARE", "Tanjun/1.0 (" + GetOSString() + ")");
             string str2 = docroot.Replace('\\', '/');
             SetEnv("DOCUMENT_ROOT", str2);
             if (req.ContentType != null)
