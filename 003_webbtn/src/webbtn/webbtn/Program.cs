@@ -41,10 +41,10 @@ namespace webbtn
             Console.WriteLine("");
             //htmlのファイルロード
             var streamReader = new StreamReader("webbtn.html", Encoding.GetEncoding("Shift_JIS"));
-            string csvtxt = streamReader.ReadToEnd();
+            string htmltxt = streamReader.ReadToEnd();
             streamReader.Close();
-            csvtxt = replacestr(csvtxt, hostport, HttpUtility.HtmlEncode(noNum), HttpUtility.HtmlEncode(mode));
-            Console.WriteLine(csvtxt);
+            htmltxt = replacestr(htmltxt, hostport, HttpUtility.HtmlEncode(noNum), HttpUtility.HtmlEncode(mode));
+            Console.WriteLine(htmltxt);
 
 
         }
